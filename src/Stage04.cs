@@ -1,4 +1,3 @@
-using Common;
 using EscapeSystem;
 using FileProcess;
 using Malee;

@@ -1,6 +1,6 @@
-using Common;
 using EscapeSystem;
 using FileProcess;
+using MyExtention;
 using Malee;
 using UI;
 using UnityEngine;

@@ -3,7 +3,6 @@ using System.Collections;
 using StageExtension;
 using EscapeSystem;
 using UI;
-using Common;
 
 /// <summary>
 /// ステージ06

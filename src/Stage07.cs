@@ -501,7 +501,7 @@ public class Stage07 : BaseGameManager {
 		EventLock(true, true);
 		// Send always locks input; only a matching order sets IsSuccess, after which OnPumpkin
 		// ignores taps.
-		if(MyExtention.ListEqual(pumpkin_points,pumpkin_answer))
+		if(MyExtention.MyExtention.ListEqual(pumpkin_points,pumpkin_answer))
 		{
 			smartphone.IsSuccess = true;
 		}
@@ -540,7 +540,7 @@ public class Stage07 : BaseGameManager {
 		{
 			return;
 		}
-		if(MyExtention.ListEqual(values,shelflock_answer))
+		if(MyExtention.MyExtention.ListEqual(values,shelflock_answer))
 		{
 			EventLock(true, true);
 			shelf_lock.IsAnswer = true;
