@@ -445,6 +445,8 @@ public class Stage07 : BaseGameManager {
 			}
 			else
 			{
+				// The selected pumpkin is lowered first, so both end on the row.
+				pumpkins[0][pumpkin_index].LocalPosition -= Vector3.up *0.2f;
 				// 位置入れ替え
 				Vector3 pos = pumpkins[0][pumpkin_index].LocalPosition;
 				pumpkins[0][pumpkin_index].LocalPosition = pumpkins[0][index].LocalPosition;

@@ -234,8 +234,8 @@ public class UINingu : MonoBehaviour ,UI.IUIObject
     }
 
     /// <summary>
-    /// Hovering over a "ningu"-tagged collider forwards the move event. Anywhere else marks the
-    /// item unusable, so its release is ignored.
+    /// Hovering over a "ningu"-tagged collider marks the item usable and forwards the move event.
+    /// Anywhere else marks it unusable, so a release there is ignored.
     /// </summary>
     public void OnItemDragDropMove(DragDropNingu item)
     {
@@ -248,6 +248,7 @@ public class UINingu : MonoBehaviour ,UI.IUIObject
             if (hitobj != null)
                 if (hitobj.tag == "ningu")
                 {
+                    item.IsUse = true;
                     OnEvent(OnDragDropMove, hitobj, item);
                     return;
                 }
