@@ -75,7 +75,7 @@ public static class Scene
         ClosePairs(behavior);
 
         Field<SpriteRenderer>(Field<object>(behavior, "bg02"), "bat").enabled = false;
-        typeof(Scene).GetMethod(type.Name, BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, new object[] { manager });
+        typeof(Scene).GetMethod(type.Name, BindingFlags.Static | BindingFlags.NonPublic)?.Invoke(null, new object[] { manager });
         return manager;
     }
 
@@ -106,10 +106,6 @@ public static class Scene
         Field<BgObjEvent>(m, "ih_pot").IsActive = false;
         Field<SpriteRenderer>(m, "chocodome_melt").enabled = false;
         Wheels(Field<Text3DLock>(m, "freezer_lock"), 3, "0123456789");
-    }
-
-    static void Stage06(BaseGameManager m)
-    {
     }
 
     static void Stage07(BaseGameManager m)

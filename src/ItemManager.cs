@@ -11,7 +11,6 @@ public class ItemManager : MonoBehaviour
 {
     private class Frame
     {
-        public string id;
         public string name;
         public bool isused;
     }
@@ -35,7 +34,8 @@ public class ItemManager : MonoBehaviour
     }
 
     /// <summary>
-    /// iseffect false gets the item without the get sound. An item that is still in its frame
+    /// id names the item's picture, which has no art here; iseffect false gets the item without
+    /// the get sound. An item that is still in its frame
     /// (used to frame) is made whole again rather than given a second frame.
     /// </summary>
     public void ItemGet(string id, string name, bool iseffect)
@@ -46,7 +46,6 @@ public class ItemManager : MonoBehaviour
             frame = new Frame { name = name };
             frames.Add(frame);
         }
-        frame.id = id;
         frame.isused = false;
         Session.SetBool(name, true);
         if (iseffect) AudioController.Play("item_get");

@@ -83,7 +83,7 @@ public class Text3DLock : BaseLock
         }
     }
 
-    public string Reading
+    private string Reading
     {
         get
         {

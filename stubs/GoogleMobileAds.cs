@@ -4,11 +4,8 @@ namespace GoogleMobileAds.Api
 {
     public class BannerView
     {
-        public bool IsShown { get; private set; } = true;
-
         public void Hide()
         {
-            IsShown = false;
             UnityEngine.Engine.Log("[ad] banner hidden");
         }
     }

@@ -1,6 +1,6 @@
 // Stand-in for the Unity engine (UnityEngine): the built-in components the game uses. Renderers,
-// lights and particles keep their state without drawing; animators record the state asked for and
-// print it (the end of an animation is passed in by the host); the orthographic camera maps
+// lights keep their state without drawing; animators and particles print what they are asked to
+// play (the end of an animation is passed in by the host); the orthographic camera maps
 // between world and viewport, and Physics2D.OverlapPoint tests the box colliders of the scene.
 using System.Linq;
 
@@ -25,25 +25,20 @@ namespace UnityEngine
 
     public sealed class ParticleSystem : Component
     {
-        public bool isPlaying { get; private set; }
-        public void Play() { isPlaying = true; }
+        public void Play() { Engine.Log($"[particles] {name}"); }
     }
 
     public sealed class Animator : Behaviour
     {
-        public string state { get; private set; }
-        public double time { get; private set; }
-
         public void Play(string stateName) { Play(stateName, -1); }
 
         public void Play(string stateName, int layer)
         {
-            state = stateName;
-            time = 0;
             Engine.Log($"[anim] {name}: {stateName}");
         }
 
-        public void SetTime(double time) { this.time = time; }
+        /// <summary>Seeks the playing state; there are no frames to seek here.</summary>
+        public void SetTime(double time) { }
     }
 
     public sealed class Animation : Behaviour

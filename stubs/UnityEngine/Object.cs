@@ -25,11 +25,6 @@ namespace UnityEngine
             return Engine.Objects.SelectMany(go => go.components).OfType<T>()
                 .Where(c => includeInactive || (c as Component).gameObject.activeInHierarchy).ToArray();
         }
-
-        public override string ToString()
-        {
-            return name;
-        }
     }
 
     public sealed class GameObject : Object
