@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -20,6 +21,7 @@ public class Host
     readonly string scene;
     string room = "", upview = "", items = "";
     bool cleared;
+    Dictionary<GameObject, bool> shown;
 
     Host(int stage)
     {
@@ -133,13 +135,21 @@ public class Host
         Poll();
     }
 
-    /// <summary>Prints the room, the item close-up, the item bar and the clear screen when they change.</summary>
+    /// <summary>
+    /// Prints the room, the item close-up, the item bar, the room objects shown or hidden and the
+    /// clear screen when they change.
+    /// </summary>
     void Poll()
     {
         if (SceneManager.GetActiveScene().name != scene) return;
         Print(ref room, Manager.GetBgObj.GetBgTag, "[room] ");
         Print(ref upview, Manager.GetUpScreen.GetUpObjTag, "[item close-up] ");
         Print(ref items, Manager.GetItem.ToString(), "[items] ");
+        var objects = Manager.GetComponentInChildren<StageBehavior>().GetComponentsInChildren<Transform>(true).Skip(1).Select(t => t.gameObject);
+        var now = objects.ToDictionary(go => go, go => go.activeInHierarchy && go.GetComponent<SpriteRenderer>()?.enabled != false);
+        foreach (var go in objects.Where(go => shown != null && shown.TryGetValue(go, out var was) && was != now[go]))
+            Engine.Log((now[go] ? "[shown] " : "[hidden] ") + go.name);
+        shown = now;
         if (!cleared && Manager.GetClear.gameObject.activeSelf) Engine.Log("[clear screen] " + scene + " cleared");
         cleared = Manager.GetClear.gameObject.activeSelf;
     }

@@ -47,6 +47,8 @@ public static class Scene
         Fill(Child<LocationBar>("LocationBar", ui), ui, ui, "LocationBar.");
         Fill(Child<UICharaSwitchButton>("UICharaSwitchButton", ui), ui, ui, "UICharaSwitchButton.");
         Fill(Child<UITutorial>("UITutorial", ui), ui, ui, "UITutorial.");
+        Fill(Child<AnimationPlay>("AnimationPlay", ui), ui, ui, "AnimationPlay.");
+        Fill(Child<EnableInChild>("EnableInChild", ui), ui, ui, "EnableInChild.");
         var ningu = Child<UINingu>("UINingu", ui);
         Fill(ningu, ningu.gameObject, ningu.gameObject, "");
         Child<AdManager>("AdManager", root);

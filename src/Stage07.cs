@@ -194,7 +194,7 @@ public class Stage07 : BaseGameManager {
 		}
 		else
 		{
-			stagebehavior.OnBg04_RightDoor();
+			StartCoroutine(stagebehavior.IMoveBg("バスルーム","バスルーム"));
 		}
 	}
 

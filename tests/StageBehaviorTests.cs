@@ -106,6 +106,7 @@ public class StageBehaviorTests
         var freezer = Look.F<object>(Look.F<object>(host.Behavior(), "bg05"), "freezer");
         Assert.True(Look.Opened(Look.F<object>(freezer, "tops")) && Look.Opened(Look.F<object>(freezer, "bottoms")));
         Assert.Contains("[sound] freezer", output.ToString());
+        Assert.Contains("[hidden] bg05.freezer.tops0\n[shown] bg05.freezer.tops1", output.ToString().ReplaceLineEndings("\n"));
         host.Do("tap Stage05.OnBgUpClose");
         Assert.False(Look.Opened(Look.F<object>(freezer, "tops")) || Look.Opened(Look.F<object>(freezer, "bottoms")));
     }

@@ -34,4 +34,14 @@ public class StageTests
         Assert.Equal("Result", SceneManager.GetActiveScene().name);
         Assert.Equal("0:双眼鏡", host.Manager.GetItem.ToString());
     }
+
+    [Fact]
+    public void Stage7DoorOnceOpenedLeadsToTheBathroom()
+    {
+        var host = Look.Start(7, out _);
+        host.Do(Look.Lines(7, 1, 7));
+        host.Do("tap UIBottombar.OnLeft", "tap Stage07.OnDoor");
+        Assert.Equal("バスルーム", host.Room());
+        Assert.Empty(Engine.Errors);
+    }
 }

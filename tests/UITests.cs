@@ -175,12 +175,11 @@ public class UITests
     [Fact]
     public void AnimationPlayPlaysTheDefaultOrNamedClip()
     {
-        var output = Empty();
-        var animation = new GameObject("clip").AddComponent<Animation>();
-        var play = Made<AnimationPlay>(("self", animation));
-        play.Play("open");
+        var host = Look.Start(2, out var output);
+        var animation = Look.F<Animation>(host.Ui<AnimationPlay>(), "self");
+        host.Do("tap AnimationPlay.Play open");
         Assert.Equal("open", animation.clip);
-        play.Play();
+        host.Do("tap AnimationPlay.Play");
         Assert.Equal("", animation.clip);
         Made<AnimationPlay>().Play("open");
         Assert.Equal(2, output.ToString().Split('\n').Count(l => l.StartsWith("[animation]")));
@@ -190,15 +189,14 @@ public class UITests
     [Fact]
     public void EnableInChildCopiesTheImageStateEachFrame()
     {
-        Empty();
-        var image = new GameObject("image").AddComponent<UnityEngine.UI.Image>();
-        var child = new GameObject("text").AddComponent<TextMeshProUGUI>();
-        Made<EnableInChild>(("self", image), ("child", child));
+        var host = Look.Start(2, out _);
+        var image = Look.F<UnityEngine.UI.Image>(host.Ui<EnableInChild>(), "self");
+        var child = Look.F<TextMeshProUGUI>(host.Ui<EnableInChild>(), "child");
         image.enabled = false;
-        Engine.Frame(0.05f);
+        host.Run(0.05f);
         Assert.False(child.enabled);
         image.enabled = true;
-        Engine.Frame(0.05f);
+        host.Run(0.05f);
         Assert.True(child.enabled);
     }
 
