@@ -145,10 +145,10 @@ public class Host
         Print(ref room, Manager.GetBgObj.GetBgTag, "[room] ");
         Print(ref upview, Manager.GetUpScreen.GetUpObjTag, "[item close-up] ");
         Print(ref items, Manager.GetItem.ToString(), "[items] ");
-        var objects = Manager.GetComponentInChildren<StageBehavior>().GetComponentsInChildren<Transform>(true).Skip(1).Select(t => t.gameObject);
-        var now = objects.ToDictionary(go => go, go => go.activeInHierarchy && go.GetComponent<SpriteRenderer>()?.enabled != false);
-        foreach (var go in objects.Where(go => shown != null && shown.TryGetValue(go, out var was) && was != now[go]))
-            Engine.Log((now[go] ? "[shown] " : "[hidden] ") + go.name);
+        var now = Manager.GetComponentInChildren<StageBehavior>().GetComponentsInChildren<Transform>(true).Skip(1)
+            .ToDictionary(t => t.gameObject, t => t.gameObject.activeInHierarchy && t.GetComponent<SpriteRenderer>()?.enabled != false);
+        foreach (var (go, on) in now)
+            if (shown != null && shown.TryGetValue(go, out var was) && was != on) Engine.Log((on ? "[shown] " : "[hidden] ") + go.name);
         shown = now;
         if (!cleared && Manager.GetClear.gameObject.activeSelf) Engine.Log("[clear screen] " + scene + " cleared");
         cleared = Manager.GetClear.gameObject.activeSelf;
