@@ -143,8 +143,7 @@ public class SmartPhone : MonoBehaviour
     /// </summary>
     private void SuccessShow()
     {
-        // On success only the event is raised, with no success object turned on here; the failure
-        // path also turns on faildobj.
+        successobj.SetActive(true);
         if (OnShow != null) OnShow("success");
     }
     private void FaildShow()

@@ -149,6 +149,7 @@ public class UITests
         var phone = Look.F<SmartPhone>(host.Manager, "smartphone");
         Assert.Equal(right, phone.IsSuccess);
         Assert.Equal(!right, Look.F<GameObject>(phone, "faildobj").activeSelf);
+        Assert.Equal(right, output.ToString().Contains("[shown] smartphone.successobj"));
         Assert.Equal(right, output.ToString().Contains("[textwindow.text] スマホに返信が来た、「3166」と書いてある。"));
         Assert.Equal(right, output.ToString().Contains("[close-up] 寝室のスマホアップ_正解"));
         Assert.Equal(!right, InputEventTrigger.IsEvent);
