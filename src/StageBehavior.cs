@@ -512,11 +512,11 @@ public class StageBehavior : MonoBehaviour
             if(SceneMerge.GetActiveSceneID() <= 2)
             {
                 pumkin_bandage_anima = pumkin_bandages[1].GetComponent<Animator>();
-                bool balance = PlayerPrefs.GetInt("st1_pumpkinbandage",0) == 0;
-                pumkin_bandage_anima.enabled = balance;
+                bool isbandage = PlayerPrefs.GetInt("st1_pumpkinbandage",0) == 0;
+                pumkin_bandage_anima.enabled = isbandage;
                 for(int i = 0; i < pumkin_bandages.Count; i++)
                 {
-                    pumkin_bandages[i].IsActive = balance;
+                    pumkin_bandages[i].IsActive = isbandage;
                 }
             }
         }
@@ -893,20 +893,20 @@ public class StageBehavior : MonoBehaviour
     {
         OnBg06_ShelfSwitch(true);
     }
-    public void OnBg06_ShelfSwitch(bool sosund)
+    public void OnBg06_ShelfSwitch(bool issound)
     {
         bg06_shelfs[0].IsActive = !bg06_shelfs[0].IsActive;
         bg06_shelfs[1].IsActive = !bg06_shelfs[0].IsActive;
-        if(sosund) DrawerShelfOpenSound(false);
+        if(issound) DrawerShelfOpenSound(false);
     }
     public void OnBg07_ShelfSwitch()
     {
         OnBg07_ShelfSwitch(true);
     }
-    public void OnBg07_ShelfSwitch(bool sosund)
+    public void OnBg07_ShelfSwitch(bool issound)
     {
         bg07_shelfs[0].IsActive = !bg07_shelfs[0].IsActive;
         bg07_shelfs[1].IsActive = !bg07_shelfs[0].IsActive;
-        if(sosund) DrawerShelfOpenSound(false);
+        if(issound) DrawerShelfOpenSound(false);
     }
 }

@@ -81,7 +81,7 @@ public class UINingu : MonoBehaviour ,UI.IUIObject
     [SerializeField]
     private UnityEngine.Camera uicamera;
 
-    private UnityEngine.Camera vimecamera;
+    private UnityEngine.Camera bgcamera;
     
     public bool IsOpen { get; set; }
 
@@ -93,7 +93,7 @@ public class UINingu : MonoBehaviour ,UI.IUIObject
     {
         IsOpen = false;
         manager = _manager;
-        vimecamera = manager.GetCameraCon.GetBgCamera.GetCamera;
+        bgcamera = manager.GetCameraCon.GetBgCamera.GetCamera;
         
         // In scene 1 the bar starts hidden. IGetNingu shows it when the first tool is obtained.
         if (SceneMerge.GetActiveSceneID() == 1)
@@ -205,9 +205,9 @@ public class UINingu : MonoBehaviour ,UI.IUIObject
     Collider2D IsItemHit(DragDropNingu item)
     {
         Vector3 v = uicamera.WorldToViewportPoint(item.transform.position);
-        Vector3 _ = vimecamera.ViewportToWorldPoint(v);
-        _.z = 0f;
-        return Physics2D.OverlapPoint(_);
+        Vector3 point = bgcamera.ViewportToWorldPoint(v);
+        point.z = 0f;
+        return Physics2D.OverlapPoint(point);
     }
 
     /// <summary>
