@@ -66,15 +66,7 @@ public class Stage02 : BaseGameManager
     {
         //棚のロックの解除方法
 
-        List<int> a = new List<int>();
-        a.Add(3);
-        a.Add(3);
-        a.Add(1);
-        a.Add(1);
-        a.Add(0);
-        a.Add(2);
-        // Six digits: 3, 3, 1, 1, 0, 2.
-        shelflock_answer = a;
+        shelflock_answer = new List<int> { 3, 3, 1, 1, 0, 2 };
     }
 
     protected override IEnumerator IInit()

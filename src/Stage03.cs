@@ -80,14 +80,7 @@ public class Stage03 : BaseGameManager
 
     public Stage03()
     {
-        List<int> a = new List<int>();
-        a.Add(5);
-        a.Add(0);
-        a.Add(4);
-        a.Add(1);
-        a.Add(3);
-        a.Add(2);
-        boxlock_answer = a;
+        boxlock_answer = new List<int> { 5, 0, 4, 1, 3, 2 };
     }
 
     protected override IEnumerator IInit()

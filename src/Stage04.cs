@@ -55,7 +55,7 @@ public class Stage04 : BaseGameManager
 
         // Init must run before any handler below, since every door, lock and arrow callback goes
         // through stagebehavior.
-        stagebehavior = gameObject.GetComponentInChildren<StageBehavior>() as StageBehavior;
+        stagebehavior = gameObject.GetComponentInChildren<StageBehavior>();
         stagebehavior.Init(this);
 
         if (fadetime > 0 && clearanima)

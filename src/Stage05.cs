@@ -75,7 +75,7 @@ public class Stage05 : BaseGameManager
         BgMove("クローゼット", "クローゼット");
         GetToolBar.SetLocation();
 
-        stagebehavior = gameObject.GetComponentInChildren<StageBehavior>() as StageBehavior;
+        stagebehavior = gameObject.GetComponentInChildren<StageBehavior>();
         stagebehavior.Init(this);
 
         if (fadetime > 0 && clearanima)

@@ -499,8 +499,7 @@ public class Stage08 : BaseGameManager
         // index.
         if(candys[index].IsActive)  return;
         
-        SpriteRenderer _bg_open = candys[index].Parent.GetComponent<SpriteRenderer>();
-        _bg_open.enabled = false;
+        candys[index].Parent.GetComponent<SpriteRenderer>().enabled = false;
 
         bg_snalldesks[index].sprite = candys[index].GetSpriteRenderer.sprite;
         candys[index].IsActive = true;
